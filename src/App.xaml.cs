@@ -1,0 +1,8 @@
+namespace DDP343xLEDConsole
+{
+	using System.Windows;
+	
+	public partial class App : Application
+	{
+	}
+}
