@@ -48,13 +48,13 @@ namespace Ddp343xLibrary.Tests
         {
             bool red, green, blue;
             Assert.Equal(0, mCypressI2c.Open(0));
-            Assert.Equal(0, mDdp343x.SetLedOnOff(true, false, true));
+            Assert.Equal(0, mDdp343x.SetLedOnOff(true, true, false));
             Assert.Equal(0, mDdp343x.GetLedOnOff(out red, out green, out blue));
             Assert.Equal(0, mCypressI2c.Close());
             Assert.True(red);
-            Assert.False(green);
-            Assert.True(blue);
-            Assert.Equal("W 1B: 52 05\rR 1B: 53 -> 05", mDdp343x.GetLog());
+            Assert.True(green);
+            Assert.False(blue);
+            Assert.Equal("W 1B: 52 03\rR 1B: 53 -> 03", mDdp343x.GetLog());
         }
 
         [Fact]
