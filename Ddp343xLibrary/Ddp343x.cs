@@ -137,10 +137,11 @@ namespace Ddp343xLibrary
 
         public int FlashLedCurrent(int red, int green, int blue)
         {
-            int ret = WriteI2c(DLPC_ADDRESS, CurrentBytes(0x54, red, green, blue));
+            byte[] data = CurrentBytes(0x54, red, green, blue);
+            int ret = WriteI2c(DLPC_ADDRESS, data);
             if (ret < 0)
                 return ret;
-            return WriteI2c(MCU_ADDRESS, CurrentBytes(0x54, red, green, blue));
+            return WriteI2c(MCU_ADDRESS, data);
         }
         #endregion
 
