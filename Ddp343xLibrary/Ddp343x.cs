@@ -172,7 +172,7 @@ namespace Ddp343xLibrary
             return WriteI2c(DLPC_ADDRESS, 0x05, inSrc);
         }
 
-        // 1 is the ramp, 7 the checkerboard; other selections send no parameters.
+        // 1 is the ramp, 7 the checkerboard; other selections send zero parameters.
         public int SetTestPatterns(byte patternSel)
         {
             byte[] parameters = new byte[4];
