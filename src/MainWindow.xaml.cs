@@ -202,6 +202,7 @@ namespace DDP343xLEDConsole
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                mCypressI2c.Close();
                 return;
             }
             ret = mDdp343x.SetLedCurrent(mCurrent, mCurrent, mCurrent);
@@ -274,6 +275,7 @@ namespace DDP343xLEDConsole
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                mCypressI2c.Close();
                 return;
             }
             ret = mDdp343x.FlashLedCurrent(mCurrent, mCurrent, mCurrent);
