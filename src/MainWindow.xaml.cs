@@ -134,6 +134,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetLedOnOff FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -170,6 +171,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C FlashLedOnOff FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -210,6 +212,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetLedCurrent FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -236,6 +239,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C GetLedCurrent FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             // The textbox shows red, or green for machine index 0, matching the channel used in
@@ -283,6 +287,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C FlashLedCurrent FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -328,6 +333,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C GetLedCurrent FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             // The current used for the Tcondition values is the red channel, except on machine
@@ -355,6 +361,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C GetTemperature FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -365,6 +372,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C GetLedOnOff FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             // Only the second and third LED flags count as "LED on"; the first flag is ignored.
@@ -491,6 +499,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetProjectorFlip FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -517,6 +526,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetProjectorFlip FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -543,6 +553,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetProjectorFlip FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -569,6 +580,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetProjectorFlip FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -597,6 +609,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetInputSource FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -627,6 +640,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetInputSource FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ret = mDdp343x.SetTestPatterns(patternSel);
@@ -634,6 +648,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetTestPatterns FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -663,6 +678,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetInputSource FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ret = mDdp343x.SetTestPatterns(patternSel);
@@ -670,6 +686,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetTestPatterns FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -699,6 +716,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C GetLight FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             TextBoxLight.Text = ambientLight.ToString();
@@ -741,6 +759,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("GPIO SetProjector ON FAIL!!!\n" + errorState(ret));
+                mCypressGpio.Close();
                 return;
             }
 
@@ -759,6 +778,7 @@ namespace DDP343xLEDConsole
                     if (ret < 0)
                     {
                         MessageBox.Show("GPIO GetHostIrq FAIL!!!\n" + errorState(ret));
+                        mCypressGpio.Close();
                         return;
                     }
                     if (hostIrqValue == 1)
@@ -803,18 +823,21 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("GPIO GetMCUVerBit0 FAIL!!!\n" + errorState(ret));
+                mCypressGpio.Close();
                 return;
             }
             ret = mDdp343x.GetMCUVerBit2(out mcu_ver2);
             if (ret < 0)
             {
                 MessageBox.Show("GPIO GetMCUVerBit2 FAIL!!!\n" + errorState(ret));
+                mCypressGpio.Close();
                 return;
             }
             ret = mDdp343x.GetMCUVerBit1(out mcu_ver1);
             if (ret < 0)
             {
                 MessageBox.Show("GPIO GetMCUVerBit1 FAIL!!!\n" + errorState(ret));
+                mCypressGpio.Close();
                 return;
             }
             ret = mCypressGpio.Close();
@@ -842,6 +865,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("Get FBver Communication FAIL!!!\n" + errorState(ret));
+                mCypressI2c.Close();
                 return;
             }
             FbTextBox.Text = fbAbout;
@@ -851,6 +875,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("GetLedOnOff Communication FAIL!!!\n" + errorState(ret));
+                mCypressI2c.Close();
                 return;
             }
 
@@ -882,9 +907,13 @@ namespace DDP343xLEDConsole
                     return;
                 }
                 byte Green_GPIO = 0;
-                // The return value of this read is not checked here. Green_GPIO stays 0 when the
-                // call does not set it, and 0 is treated as off.
-                mDdp343x.GetGpioLedOnOff(out Green_GPIO);
+                ret = mDdp343x.GetGpioLedOnOff(out Green_GPIO);
+                if (ret < 0)
+                {
+                    MessageBox.Show("GPIO GetLedOnOff FAIL!!!\n" + errorState(ret));
+                    mCypressGpio.Close();
+                    return;
+                }
                 ret = mCypressGpio.Close();
                 if (ret < 0)
                 {
@@ -916,6 +945,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("GetLedCurrent FAIL!!!\n" + errorState(ret));
+                mCypressI2c.Close();
                 return;
             }
             mCurrent = mRed;
@@ -940,6 +970,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("GetTemperature FAIL!!!\n" + errorState(ret));
+                mCypressI2c.Close();
                 return;
             }
             int Tcondition385 = (int)(Temp + ((isLedOn) ? (k405 * Scale_Factor * DI * mCurrent) : 0) / 100);
@@ -981,6 +1012,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("GetLight FAIL!!!\n" + errorState(ret));
+                mCypressI2c.Close();
                 return;
             }
             TextBoxLight.Text = ambientLight.ToString();
@@ -989,6 +1021,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("GetProjectorFlip FAIL!!!\n" + errorState(ret));
+                mCypressI2c.Close();
                 return;
             }
             ret = mCypressI2c.Close();
@@ -1031,6 +1064,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("GPIO SetProjectorOff FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressGpio.Close();
                 return;
             }
             ret = mCypressGpio.Close();
@@ -1072,6 +1106,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C FlashFlip FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -1219,6 +1254,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetLedOnOff FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -1247,6 +1283,7 @@ namespace DDP343xLEDConsole
             {
                 MessageBox.Show("I2C SetLedOnOff FAIL!!!\n" + errorState(ret));
                 ShowLog(mDdp343x.GetLog());
+                mCypressI2c.Close();
                 return;
             }
             ShowLog(mDdp343x.GetLog());
@@ -1279,6 +1316,7 @@ namespace DDP343xLEDConsole
                 {
                     MessageBox.Show("GPIO SetLedOn FAIL!!!\n" + errorState(ret));
                     ShowLog(mDdp343x.GetLog());
+                    mCypressGpio.Close();
                     return;
                 }
                 ret = mCypressGpio.Close();
@@ -1309,6 +1347,7 @@ namespace DDP343xLEDConsole
                 {
                     MessageBox.Show("GPIO SetLedOn FAIL!!!\n" + errorState(ret));
                     ShowLog(mDdp343x.GetLog());
+                    mCypressGpio.Close();
                     return;
                 }
                 ret = mCypressGpio.Close();
@@ -1342,6 +1381,7 @@ namespace DDP343xLEDConsole
             if (ret < 0)
             {
                 MessageBox.Show("I2C GetLedOnOff FAIL!!!" + errorState(ret));
+                mCypressI2c.Close();
                 return;
             }
             ret = mCypressI2c.Close();
@@ -1376,6 +1416,7 @@ namespace DDP343xLEDConsole
                 {
                     MessageBox.Show("GPIO GetLedOnOff FAIL!!!\n" + errorState(ret));
                     ShowLog(mDdp343x.GetLog());
+                    mCypressGpio.Close();
                     return;
                 }
                 Console.WriteLine("NVR2/NVR2+ GPIO STATUS : {0}", Green_GPIO);
