@@ -227,14 +227,14 @@ namespace DDP343xLEDConsole
         private void ButtonGetLedCurrent_Click(object sender, RoutedEventArgs e)
         {
             mDdp343x.ClearLog();
-            int mBlue, mGreen, mRed, mCurrent;
+            int mRed, mGreen, mBlue, mCurrent;
             int ret = mCypressI2c.Open(0);
             if (ret < 0)
             {
                 MessageBox.Show("I2C OPEN FAIL!!!\n" + errorState(ret));
                 return;
             }
-            ret = mDdp343x.GetLedCurrent(out mBlue, out mGreen, out mRed);
+            ret = mDdp343x.GetLedCurrent(out mRed, out mGreen, out mBlue);
             if (ret < 0)
             {
                 MessageBox.Show("I2C GetLedCurrent FAIL!!!\n" + errorState(ret));
@@ -242,9 +242,9 @@ namespace DDP343xLEDConsole
                 mCypressI2c.Close();
                 return;
             }
-            // The textbox shows red, or green for machine index 0, matching the channel used in
+            // The textbox shows blue, or green for machine index 0, matching the channel used in
             // the temperature math.
-            mCurrent = mRed;
+            mCurrent = mBlue;
             if (TypeOfMachine.SelectedIndex == 0) {
                 mCurrent = mGreen;
             }
@@ -308,7 +308,7 @@ namespace DDP343xLEDConsole
 
             mDdp343x.ClearLog();
             int Tcondition385, Tcondition405;
-            int Temp, mBlue, mGreen, mRed, mCurrent;
+            int Temp, mRed, mGreen, mBlue, mCurrent;
             // DI doubles from 5.8593 to 11.7186 for anything other than a detected PAD3000. While
             // the chip ID has not been read, mPADType is CANT_DETECT_PAD_TYPE, so the larger value
             // is used. Run the chip ID read first if the result must be specific to the PAD type.
@@ -328,7 +328,7 @@ namespace DDP343xLEDConsole
                 MessageBox.Show("I2C OPEN FAIL!!!\n" + errorState(ret));
                 return;
             }
-            ret = mDdp343x.GetLedCurrent(out mBlue, out mGreen, out mRed);
+            ret = mDdp343x.GetLedCurrent(out mRed, out mGreen, out mBlue);
             if (ret < 0)
             {
                 MessageBox.Show("I2C GetLedCurrent FAIL!!!\n" + errorState(ret));
@@ -336,22 +336,22 @@ namespace DDP343xLEDConsole
                 mCypressI2c.Close();
                 return;
             }
-            // The current used for the Tcondition values is the red channel, except on machine
-            // index 0 ("Type 1"), where it is green. The MapVol/T curves always use mRed directly,
+            // The current used for the Tcondition values is the blue channel, except on machine
+            // index 0 ("Type 1"), where it is green. The MapVol/T curves always use mBlue directly,
             // whatever the machine.
-            mCurrent = mRed;
+            mCurrent = mBlue;
             if (TypeOfMachine.SelectedIndex == 0) {
                 mCurrent = mGreen;
             }
-            // b_DI * (mRed + 1) maps a current code onto roughly 0..5, since 0.0048828 * 1024 ≈
+            // b_DI * (mBlue + 1) maps a current code onto roughly 0..5, since 0.0048828 * 1024 ≈
             // 5.0. At that point MapVol385 ≈ -0.1625 - 1.5525 + 4.4425 + 6.3739 = 9.1014.
-            MapVol385 = -0.0013 * Math.Pow(b_DI * (mRed + 1), 3) - 0.0621 * Math.Pow(b_DI * (mRed + 1), 2) + 0.8885 * Math.Pow(b_DI * (mRed + 1), 1) + 6.3739;
-            MapVol380 = 0.0301 * Math.Pow(b_DI * (mRed + 1), 3) - 0.3248 * Math.Pow(b_DI * (mRed + 1), 2) + 1.5666 * Math.Pow(b_DI * (mRed + 1), 1) + 6.1046;
+            MapVol385 = -0.0013 * Math.Pow(b_DI * (mBlue + 1), 3) - 0.0621 * Math.Pow(b_DI * (mBlue + 1), 2) + 0.8885 * Math.Pow(b_DI * (mBlue + 1), 1) + 6.3739;
+            MapVol380 = 0.0301 * Math.Pow(b_DI * (mBlue + 1), 3) - 0.3248 * Math.Pow(b_DI * (mBlue + 1), 2) + 1.5666 * Math.Pow(b_DI * (mBlue + 1), 1) + 6.1046;
             // b2_DI scales the same code onto roughly 0..7, since 0.0068359 * 1024 ≈ 7.0. These
             // three curves take that wider input range.
-            MapVol415 = -0.0005 * Math.Pow(b2_DI * (mRed + 1), 3) + 0.0016 * Math.Pow(b2_DI * (mRed + 1), 2) + 0.3006 * Math.Pow(b2_DI * (mRed + 1), 1) + 6.8986;
-            MapVol405 = 0.0008 * Math.Pow(b2_DI * (mRed + 1), 3) - 0.0266 * Math.Pow(b2_DI * (mRed + 1), 2) + 0.4798 * Math.Pow(b2_DI * (mRed + 1), 1) + 6.3657;
-            MapVol365 = 0.0004 * Math.Pow(b2_DI * (mRed + 1), 3) - 0.0292 * Math.Pow(b2_DI * (mRed + 1), 2) + 0.5726 * Math.Pow(b2_DI * (mRed + 1), 1) + 6.3336;
+            MapVol415 = -0.0005 * Math.Pow(b2_DI * (mBlue + 1), 3) + 0.0016 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.3006 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.8986;
+            MapVol405 = 0.0008 * Math.Pow(b2_DI * (mBlue + 1), 3) - 0.0266 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.4798 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.3657;
+            MapVol365 = 0.0004 * Math.Pow(b2_DI * (mBlue + 1), 3) - 0.0292 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.5726 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.3336;
             Console.WriteLine("Vol_385 is {0}\nVol 405 is {1}", MapVol385, MapVol380);
             double test = -6 * Math.Pow(3.2, 2) + 6 * Math.Pow(3.2, 2);
             Console.WriteLine("Test Double : {0}", test);
@@ -366,8 +366,8 @@ namespace DDP343xLEDConsole
             }
             ShowLog(mDdp343x.GetLog());
             Console.WriteLine("Read Temp is {0}", Temp);
-            bool Reg3_Z, Reg3_Y, Reg3_X;
-            ret = mDdp343x.GetLedOnOff(out Reg3_Z, out Reg3_Y, out Reg3_X);
+            bool ledOn_Red, ledOn_Green, ledOn_Blue;
+            ret = mDdp343x.GetLedOnOff(out ledOn_Red, out ledOn_Green, out ledOn_Blue);
             if (ret < 0)
             {
                 MessageBox.Show("I2C GetLedOnOff FAIL!!!\n" + errorState(ret));
@@ -376,7 +376,7 @@ namespace DDP343xLEDConsole
                 return;
             }
             // Only the second and third LED flags count as "LED on"; the first flag is ignored.
-            bool mIsLedOn = Reg3_Y | Reg3_X;
+            bool mIsLedOn = ledOn_Green | ledOn_Blue;
             // The division by 100 applies only to the LED term, not to Temp, because of operator
             // precedence. Example: Temp 300, mCurrent 100, PAD3000 gives 0.88 * 4 * 5.8593 * 100 =
             // 2062.47. Divided by 100 that is 20.62, so the total is 320.62, truncated to 320, and
@@ -388,12 +388,12 @@ namespace DDP343xLEDConsole
             Tcondition405 = (int)(Temp + ((mIsLedOn) ? (k385 * Scale_Factor * DI * mCurrent) : 0) / 100);
             Console.WriteLine("old 385 : {0}\nold 405 : {1}", Tcondition385, Tcondition405);
             // Temp is divided by 10 here, and the LED rise is added only when an LED is on.
-            // Example: mRed 1023 gives 1.2 * 9.1014 * 5.0 ≈ 54.6 degrees added for T385.
-            double T385 = Temp / 10.0 + ((mIsLedOn) ? k365 * MapVol385 * b_DI * (mRed + 1) : 0);
-            double T405 = Temp / 10.0 + ((mIsLedOn) ? k365 * MapVol380 * b_DI * (mRed + 1) : 0);
-            double T415 = Temp / 10.0 + ((mIsLedOn) ? k415 * MapVol405 * b2_DI * (mRed + 1) : 0);
-            double T365 = Temp / 10.0 + ((mIsLedOn) ? k415 * MapVol365 * b2_DI * (mRed + 1) : 0);
-            double T380 = Temp / 10.0 + ((mIsLedOn) ? k415 * MapVol415 * b2_DI * (mRed + 1) : 0);
+            // Example: mBlue 1023 gives 1.2 * 9.1014 * 5.0 ≈ 54.6 degrees added for T385.
+            double T385 = Temp / 10.0 + ((mIsLedOn) ? k365 * MapVol385 * b_DI * (mBlue + 1) : 0);
+            double T405 = Temp / 10.0 + ((mIsLedOn) ? k365 * MapVol380 * b_DI * (mBlue + 1) : 0);
+            double T415 = Temp / 10.0 + ((mIsLedOn) ? k415 * MapVol405 * b2_DI * (mBlue + 1) : 0);
+            double T365 = Temp / 10.0 + ((mIsLedOn) ? k415 * MapVol365 * b2_DI * (mBlue + 1) : 0);
+            double T380 = Temp / 10.0 + ((mIsLedOn) ? k415 * MapVol415 * b2_DI * (mBlue + 1) : 0);
             // These defaults fill the boxes for machine indices 0 and 1. The NVR2 and NVR2+
             // branches below overwrite them. The 365nm box repeats the 385nm value unless NVR2+
             // sets its own.
@@ -870,8 +870,8 @@ namespace DDP343xLEDConsole
             }
             FbTextBox.Text = fbAbout;
 
-            bool Reg3_Z, Reg3_Y, Reg3_X, isLedOn;
-            ret = mDdp343x.GetLedOnOff(out Reg3_Z, out Reg3_Y, out Reg3_X);
+            bool ledOn_Red, ledOn_Green, ledOn_Blue, isLedOn;
+            ret = mDdp343x.GetLedOnOff(out ledOn_Red, out ledOn_Green, out ledOn_Blue);
             if (ret < 0)
             {
                 MessageBox.Show("GetLedOnOff Communication FAIL!!!\n" + errorState(ret));
@@ -879,7 +879,7 @@ namespace DDP343xLEDConsole
                 return;
             }
 
-            isLedOn = Reg3_X | Reg3_Y;
+            isLedOn = ledOn_Blue | ledOn_Green;
             ret = mCypressI2c.Close();
             if (ret < 0)
             {
@@ -888,7 +888,7 @@ namespace DDP343xLEDConsole
             }
             // For NVR models, the GPIO LED line read below can override this ComboBox choice. The
             // combo shows ON only if the GPIO line is 1 and an I2C LED is on.
-            if (Reg3_Y | Reg3_X)
+            if (ledOn_Green | ledOn_Blue)
             {
                 ComboBoxLedEnable.SelectedIndex = 1;
                 I2C_LED_Enable.IsChecked = true;
@@ -940,20 +940,20 @@ namespace DDP343xLEDConsole
                 MessageBox.Show("I2C OPEN Fail");
                 return;
             }
-            int mBlue, mGreen, mRed, mCurrent;
-            ret = mDdp343x.GetLedCurrent(out mBlue, out mGreen, out mRed);
+            int mRed, mGreen, mBlue, mCurrent;
+            ret = mDdp343x.GetLedCurrent(out mRed, out mGreen, out mBlue);
             if (ret < 0)
             {
                 MessageBox.Show("GetLedCurrent FAIL!!!\n" + errorState(ret));
                 mCypressI2c.Close();
                 return;
             }
-            mCurrent = mRed;
+            mCurrent = mBlue;
             if (TypeOfMachine.SelectedIndex == 0) {
                 mCurrent = mGreen;
             }
             TextBoxCurrent.Text = mCurrent.ToString();
-            Console.WriteLine("Blue : {0}, Green : {1}, Mix : {2}", mRed, mGreen, mCurrent);
+            Console.WriteLine("Blue : {0}, Green : {1}, Mix : {2}", mBlue, mGreen, mCurrent);
             // The 500 ms pause sits between the current read and the temperature read.
             Thread.Sleep(500);
             double DI = (PAD_Type.PAD3000 == mPADType) ? 5.8593 : 11.7186;
@@ -975,16 +975,16 @@ namespace DDP343xLEDConsole
             }
             int Tcondition385 = (int)(Temp + ((isLedOn) ? (k405 * Scale_Factor * DI * mCurrent) : 0) / 100);
             int Tcondition405 = (int)(Temp + ((isLedOn) ? (k385 * Scale_Factor * DI * mCurrent) : 0) / 100);
-            double MapVol385 = -0.0013 * Math.Pow(b_DI * (mRed + 1), 3) - 0.0621 * Math.Pow(b_DI * (mRed + 1), 2) + 0.8885 * Math.Pow(b_DI * (mRed + 1), 1) + 6.3739;
-            double MapVol380 = 0.0301 * Math.Pow(b_DI * (mRed + 1), 3) - 0.3248 * Math.Pow(b_DI * (mRed + 1), 2) + 1.5666 * Math.Pow(b_DI * (mRed + 1), 1) + 6.1046;
-            double MapVol365 = 0.0004 * Math.Pow(b2_DI * (mRed + 1), 3) - 0.0292 * Math.Pow(b2_DI * (mRed + 1), 2) + 0.5726 * Math.Pow(b2_DI * (mRed + 1), 1) + 6.3336;
-            double MapVol415 = -0.0005 * Math.Pow(b2_DI * (mRed + 1), 3) + 0.0016 * Math.Pow(b2_DI * (mRed + 1), 2) + 0.3006 * Math.Pow(b2_DI * (mRed + 1), 1) + 6.8986;
-            double MapVol405 = 0.0008 * Math.Pow(b2_DI * (mRed + 1), 3) - 0.0266 * Math.Pow(b2_DI * (mRed + 1), 2) + 0.4798 * Math.Pow(b2_DI * (mRed + 1), 1) + 6.3657;
-            double T385 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol385 * b_DI * (mRed + 1) / 1 : 0);
-            double T405 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol380 * b_DI * (mRed + 1) / 1 : 0);
-            double T365 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol415 * b2_DI * (mRed + 1) : 0);
-            double T415 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol405 * b2_DI * (mRed + 1) : 0);
-            double T380 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol365 * b2_DI * (mRed + 1) : 0);
+            double MapVol385 = -0.0013 * Math.Pow(b_DI * (mBlue + 1), 3) - 0.0621 * Math.Pow(b_DI * (mBlue + 1), 2) + 0.8885 * Math.Pow(b_DI * (mBlue + 1), 1) + 6.3739;
+            double MapVol380 = 0.0301 * Math.Pow(b_DI * (mBlue + 1), 3) - 0.3248 * Math.Pow(b_DI * (mBlue + 1), 2) + 1.5666 * Math.Pow(b_DI * (mBlue + 1), 1) + 6.1046;
+            double MapVol365 = 0.0004 * Math.Pow(b2_DI * (mBlue + 1), 3) - 0.0292 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.5726 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.3336;
+            double MapVol415 = -0.0005 * Math.Pow(b2_DI * (mBlue + 1), 3) + 0.0016 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.3006 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.8986;
+            double MapVol405 = 0.0008 * Math.Pow(b2_DI * (mBlue + 1), 3) - 0.0266 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.4798 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.3657;
+            double T385 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol385 * b_DI * (mBlue + 1) / 1 : 0);
+            double T405 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol380 * b_DI * (mBlue + 1) / 1 : 0);
+            double T365 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol415 * b2_DI * (mBlue + 1) : 0);
+            double T415 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol405 * b2_DI * (mBlue + 1) : 0);
+            double T380 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol365 * b2_DI * (mBlue + 1) : 0);
             if (TypeOfMachine.SelectedIndex == 2)
             {
                 TextBox385nmTemperature.Text = Math.Round(T385, 2).ToString();
@@ -1366,7 +1366,7 @@ namespace DDP343xLEDConsole
             // A 50 ms pause gives the board time before its LED state is read back.
             Thread.Sleep(50);
             int ret;
-            bool ledOn_Green, ledOn_Blue, ledOn_Red;
+            bool ledOn_Red, ledOn_Green, ledOn_Blue;
             Console.WriteLine("In Check Status");
 			
             ret = mCypressI2c.Open(0);
@@ -1375,9 +1375,8 @@ namespace DDP343xLEDConsole
                 MessageBox.Show("I2C Communication FAIL!!!" + errorState(ret));
                 return;
             }
-            // The out names are green, blue, red in that order. Machine index 0 judges ON by the
-            // second flag, index 1 by the third.
-            ret = mDdp343x.GetLedOnOff(out ledOn_Green, out ledOn_Blue, out ledOn_Red);
+            // Machine index 0 judges ON by the green flag, index 1 by the blue one.
+            ret = mDdp343x.GetLedOnOff(out ledOn_Red, out ledOn_Green, out ledOn_Blue);
             if (ret < 0)
             {
                 MessageBox.Show("I2C GetLedOnOff FAIL!!!" + errorState(ret));
@@ -1391,13 +1390,13 @@ namespace DDP343xLEDConsole
                 return;
             }
             if (TypeOfMachine.SelectedIndex == 0) {
-                if (ledOn_Blue) {
+                if (ledOn_Green) {
                     ComboBoxLedEnable.SelectedIndex = 1;
                 } else {
                     ComboBoxLedEnable.SelectedIndex = 0;
                 }
             } else if (TypeOfMachine.SelectedIndex == 1) {
-                if (ledOn_Red) {
+                if (ledOn_Blue) {
                     ComboBoxLedEnable.SelectedIndex = 1;
                 } else {
                     ComboBoxLedEnable.SelectedIndex = 0;
@@ -1420,7 +1419,7 @@ namespace DDP343xLEDConsole
                     return;
                 }
                 Console.WriteLine("NVR2/NVR2+ GPIO STATUS : {0}", Green_GPIO);
-                Console.WriteLine("Current BLUE is True : {0}", ledOn_Red);
+                Console.WriteLine("Current BLUE is True : {0}", ledOn_Blue);
                 ret = mCypressGpio.Close();
                 if (ret < 0)
                 {
@@ -1429,7 +1428,7 @@ namespace DDP343xLEDConsole
                 }
                 // NVR models count as ON only when the third I2C flag is set and the GPIO LED line
                 // reads 1.
-                if (ledOn_Red && Green_GPIO.Equals(0x01))
+                if (ledOn_Blue && Green_GPIO.Equals(0x01))
                 {
                     ComboBoxLedEnable.SelectedIndex = 1;
                     Console.WriteLine("In the ShowStatus");
