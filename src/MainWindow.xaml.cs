@@ -315,7 +315,7 @@ namespace DDP343xLEDConsole
             double DI = (PAD_Type.PAD3000 == mPADType) ? 5.8593 : 11.7186;
             double b_DI = 0.0048828;
             double b2_DI = 0.0068359;
-            double Scale_Factor = 4.0f;
+            double Scale_Factor = 4.0;
             double MapVol385, MapVol380, MapVol405, MapVol365, MapVol415;
             double k385 = 1.6;
             double k405 = 0.88;
@@ -959,7 +959,7 @@ namespace DDP343xLEDConsole
             double DI = (PAD_Type.PAD3000 == mPADType) ? 5.8593 : 11.7186;
             double b_DI = 0.0048828;
             double b2_DI = 0.0068359;
-            double Scale_Factor = 4.0f;
+            double Scale_Factor = 4.0;
             double k385 = 1.6;
             double k405 = 0.88;
             double k365 = 1.2;
@@ -980,8 +980,8 @@ namespace DDP343xLEDConsole
             double MapVol365 = 0.0004 * Math.Pow(b2_DI * (mBlue + 1), 3) - 0.0292 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.5726 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.3336;
             double MapVol415 = -0.0005 * Math.Pow(b2_DI * (mBlue + 1), 3) + 0.0016 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.3006 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.8986;
             double MapVol405 = 0.0008 * Math.Pow(b2_DI * (mBlue + 1), 3) - 0.0266 * Math.Pow(b2_DI * (mBlue + 1), 2) + 0.4798 * Math.Pow(b2_DI * (mBlue + 1), 1) + 6.3657;
-            double T385 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol385 * b_DI * (mBlue + 1) / 1 : 0);
-            double T405 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol380 * b_DI * (mBlue + 1) / 1 : 0);
+            double T385 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol385 * b_DI * (mBlue + 1) : 0);
+            double T405 = Temp / 10.0 + ((isLedOn) ? k365 * MapVol380 * b_DI * (mBlue + 1) : 0);
             double T365 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol415 * b2_DI * (mBlue + 1) : 0);
             double T415 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol405 * b2_DI * (mBlue + 1) : 0);
             double T380 = Temp / 10.0 + ((isLedOn) ? k415 * MapVol365 * b2_DI * (mBlue + 1) : 0);
