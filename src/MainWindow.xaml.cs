@@ -754,7 +754,7 @@ namespace DDP343xLEDConsole
                 return;
             }
 
-            System.DateTime Mapping_Time = System.DateTime.Now;
+            System.DateTime Power_On_Time = System.DateTime.Now;
             ret = mDdp343x.SetProjectorOnOff(on);
             if (ret < 0)
             {
@@ -797,7 +797,7 @@ namespace DDP343xLEDConsole
                 Thread.Sleep(600);
             }
 
-            Ready_Time = (System.DateTime.Now - Mapping_Time).TotalMilliseconds.ToString();
+            Ready_Time = (System.DateTime.Now - Power_On_Time).TotalMilliseconds.ToString();
             ShowLog("Ready time: " + Ready_Time + " ms(" + (checkHostIrq ? "detect hostIrq" : "delay 600ms") + ")");
 
             // This threshold applies in both modes, but in practice only the polling path can
